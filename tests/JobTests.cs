@@ -93,6 +93,7 @@ public class JobTests
         Assert.Equal("Подзарядок: 0", level.rechargesText.text);
         Assert.Equal(0f, Time.timeScale);
         Assert.Contains(Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None), a => a.clip == level.winSound && a.isPlaying);
+        Assert.False(Level.Find<GameTimer>().IsRunning);
     }
 
     [Fact]
@@ -219,6 +220,7 @@ public class JobTests
         Level.Run("w 2");
         Assert.True(motor.isPlaying);
         Assert.InRange(motor.volume, 0.2f, 0.7f);
+        Assert.True(motor.pitch > 1f);
         Level.Run("wait 3");
         Assert.False(motor.isPlaying);
     }

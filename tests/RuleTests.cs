@@ -107,7 +107,7 @@ public class RobotRules
     }
 
     [Fact]
-    public void Turning_fast_cuts_the_speed()
+    public void Turning_fast_cuts_the_speed_and_releasing_brakes_within_the_stop_time()
     {
         Level.Load();
         var robot = Level.Find<RobotController>();
@@ -115,6 +115,10 @@ public class RobotRules
         Assert.Equal(70f * (1f - 0.25f * 0.35f), robot.CurrentSpeedCmPerSec, 0);
         Level.Run("w 1.5");
         Assert.Equal(70f, robot.CurrentSpeedCmPerSec, 1);
+        Level.Run("wait 0.35");
+        Assert.True(robot.IsMoving);
+        Level.Run("wait 0.05");
+        Assert.False(robot.IsMoving);
     }
 
     [Fact]
@@ -308,6 +312,7 @@ public class LevelManagerRules
             var level = new GameObject("LevelManager").AddComponent<LevelManager>();
             level.progressLabel = new GameObject("ProgressLabel").AddComponent<TextMeshProUGUI>();
             level.losePanel = new GameObject("LosePanel");
+            level.loseSound = AudioClip.Create("Lose", 44100, 1, 44100, false);
         });
         var level = Level.Find<LevelManager>();
         Assert.Equal(0, level.TotalSpots);
@@ -320,6 +325,7 @@ public class LevelManagerRules
         Level.Run("wait 5.1");
         Assert.Equal(LevelManager.LevelState.Lost, level.State);
         Assert.True(level.losePanel.activeSelf);
+        Assert.Contains(Object.FindObjectsByType<AudioSource>(FindObjectsSortMode.None), a => a.clip == level.loseSound && a.isPlaying);
     }
 
     [Fact]
@@ -379,6 +385,14 @@ public class MusicPlayerRules
         Engine.Frame(0.7f);
         Assert.Single(Sources(music), s => s.isPlaying);
         Assert.Equal(0.5f, Sources(music).Single(s => s.isPlaying).volume, 3);
+
+        music.PauseMusic();
+        float paused = Sources(music).Single(s => s.clip == music.CurrentClip).time;
+        Engine.Frame(0.5f);
+        Assert.False(music.IsPlaying);
+        music.ResumeMusic();
+        Assert.True(music.IsPlaying);
+        Assert.Equal(paused, Sources(music).Single(s => s.clip == music.CurrentClip).time);
 
         music.StopMusic();
         Engine.Frame(1.1f);
