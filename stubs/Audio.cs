@@ -4,13 +4,12 @@ namespace UnityEngine
 {
     public sealed class AudioClip : Object
     {
-        public int samples { get; private set; }
-        public int channels { get; private set; }
-        public int frequency { get; private set; }
-        public float length => frequency > 0 ? (float)samples / frequency : 0f;
+        int _samples, _frequency;
+
+        public float length => _frequency > 0 ? (float)_samples / _frequency : 0f;
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) =>
-            new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            new AudioClip { name = name, _samples = lengthSamples, _frequency = frequency };
     }
 
     public class AudioSource : Behaviour

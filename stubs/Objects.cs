@@ -27,7 +27,6 @@ namespace UnityEngine
         public static implicit operator bool(Object o) => !IsNull(o);
         public override bool Equals(object other) => other is Object o ? this == o : other == null && IsNull(this);
         public override int GetHashCode() => base.GetHashCode();
-        public override string ToString() => name;
 
         public static T Instantiate<T>(T original, Transform parent) where T : Object
         {
@@ -110,8 +109,6 @@ namespace UnityEngine
             foreach (var t in components)
                 if (t != typeof(RectTransform) && t != typeof(Transform)) AddComponent(t);
         }
-
-        public GameObject() : this("New Game Object") { }
 
         public bool activeSelf => _activeSelf;
         public bool activeInHierarchy => _activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
@@ -196,7 +193,6 @@ namespace UnityEngine
     {
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
-        public string tag => gameObject.tag;
 
         public override string name { get => gameObject.name; set => gameObject.name = value; }
 
@@ -305,11 +301,7 @@ namespace UnityEngine
         internal Transform _parent;
         internal readonly List<Transform> _children = new List<Transform>();
 
-        public Transform parent
-        {
-            get => _parent;
-            set => SetParent(value);
-        }
+        public Transform parent => _parent;
 
         public Vector3 localPosition { get => _localPosition; set => _localPosition = value; }
         public Quaternion localRotation { get => _localRotation; set => _localRotation = value; }
@@ -326,15 +318,10 @@ namespace UnityEngine
             set => _localRotation = _parent == null ? value : Quaternion.Inverse(_parent.rotation) * value;
         }
 
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
-        }
+        public Vector3 eulerAngles => rotation.eulerAngles;
 
         public Vector3 forward => rotation * Vector3.forward;
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
 
         public int childCount => _children.Count;
         public Transform GetChild(int index) => _children[index];

@@ -22,16 +22,12 @@ namespace UnityEngine
     {
         readonly Dictionary<int, float> _floats = new Dictionary<int, float>();
 
-        public Shader shader { get; }
-
         public Material(Shader shader)
         {
-            this.shader = shader;
             name = shader != null ? shader.name : "";
         }
 
         public void SetFloat(string name, float value) => _floats[Shader.PropertyToID(name)] = value;
-        public float GetFloat(string name) => _floats.TryGetValue(Shader.PropertyToID(name), out float v) ? v : 0f;
         public bool HasProperty(int nameID) => _floats.ContainsKey(nameID);
     }
 

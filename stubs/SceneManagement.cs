@@ -28,12 +28,7 @@ namespace UnityEngine.SceneManagement
             new Scene { buildIndex = _active, name = _active >= 0 ? _scenes[_active].name : "" };
 
         /// <summary>Загрузка начинается в следующем кадре.</summary>
-        public static void LoadScene(int sceneBuildIndex)
-        {
-            if (sceneBuildIndex < 0 || sceneBuildIndex >= _scenes.Count)
-                throw new ArgumentException($"Scene with build index {sceneBuildIndex} is not in the build");
-            _pending = sceneBuildIndex;
-        }
+        public static void LoadScene(int sceneBuildIndex) => _pending = sceneBuildIndex;
 
         internal static void LoadPending()
         {
