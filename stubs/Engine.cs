@@ -28,17 +28,19 @@ namespace UnityEngine
             Time.deltaTime = seconds * Time.timeScale;
             Time.time += Time.deltaTime;
 
-            foreach (var b in Behaviours())
+            // Созданные за кадр ещё не прошли Start, поэтому им не нужны ни Update, ни LateUpdate этого кадра.
+            var behaviours = Behaviours();
+            foreach (var b in behaviours)
             {
                 if (!b.IsLive || b._started) continue;
                 b._started = true;
                 b.Call("Start");
             }
             Physics.SendTriggerMessages();
-            foreach (var b in Behaviours())
+            foreach (var b in behaviours)
                 if (b.IsLive && b._started) b.Call("Update");
             RunCoroutines();
-            foreach (var b in Behaviours())
+            foreach (var b in behaviours)
                 if (b.IsLive && b._started) b.Call("LateUpdate");
             AudioSource.Advance(seconds);
             DestroyQueued();
