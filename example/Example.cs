@@ -144,6 +144,7 @@ public static class Example
         var mc = minimapCamera.AddComponent<MinimapCamera>();
         mc.orthoSize = 5f;
         mc.fixedCenter = new Vector3(0f, 0f, 2f);
+        mc.target = robot.transform;
 
         var prefabs = new GameObject("Prefabs");
         prefabs.SetActive(false);

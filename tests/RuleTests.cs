@@ -479,9 +479,7 @@ public class MinimapRules
     {
         Level.Load();
         var camera = Level.Find<MinimapCamera>();
-        camera.target = Level.Find<RobotController>().transform;
-        camera.followTarget = true;
-        Level.Run("wait 2");
+        Level.Run("call MinimapCamera MinimapCamera followTarget true", "w 3", "wait 2");
         var robotMarker = (RectTransform)Level.Find<Minimap>().markerContainer.Find("RobotMarker(Clone)");
         At(0f, 0f, robotMarker);
         Assert.Equal(30f, camera.transform.position.y);
