@@ -22,11 +22,7 @@ public static class Example
 
     public static void Main()
     {
-        SceneManager.AddScene("Level", BuildLevel);
-        InputSystem.AddDevice<Keyboard>();
-        InputSystem.AddDevice<Mouse>();
-        SceneManager.LoadScene(0);
-        Engine.Frame(FrameSeconds);
+        Open("Level", BuildLevel);
         Console.WriteLine(Status());
 
         string line;
@@ -38,6 +34,16 @@ public static class Example
             catch (Exception e) { Console.WriteLine("Ошибка: " + e.Message); }
             Console.WriteLine(Status());
         }
+    }
+
+    /// <summary>Запуск: сцена с индексом 0, клавиатура и мышь, первый кадр.</summary>
+    public static void Open(string scene, Action build)
+    {
+        SceneManager.AddScene(scene, build);
+        InputSystem.AddDevice<Keyboard>();
+        InputSystem.AddDevice<Mouse>();
+        SceneManager.LoadScene(0);
+        Engine.Frame(FrameSeconds);
     }
 
     // ------------------------------------------------------------ Уровень

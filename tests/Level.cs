@@ -1,6 +1,4 @@
 using UnityEngine;
-using UnityEngine.InputSystem;
-using UnityEngine.SceneManagement;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -17,11 +15,7 @@ static class Level
     public static void Open(string name, System.Action build)
     {
         Engine.Reset();
-        InputSystem.AddDevice<Keyboard>();
-        InputSystem.AddDevice<Mouse>();
-        SceneManager.AddScene(name, build);
-        SceneManager.LoadScene(0);
-        Engine.Frame(Example.FrameSeconds);
+        Example.Open(name, build);
     }
 
     public static void Run(params string[] commands)
