@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -64,27 +65,19 @@ namespace UnityEngine
             t.gameObject._dontDestroyOnLoad = true;
         }
 
-        public static T FindFirstObjectByType<T>() where T : Object
-        {
-            foreach (var go in Engine.Objects)
-            {
-                if (!go.activeInHierarchy) continue;
-                foreach (var c in go._components)
-                    if (c is T t) return t;
-            }
-            return null;
-        }
+        public static T FindFirstObjectByType<T>() where T : Object => Active<T>().FirstOrDefault();
 
-        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object
+        public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object => Active<T>().ToArray();
+
+        /// <summary>Компоненты типа T на активных объектах, по порядку создания.</summary>
+        static IEnumerable<T> Active<T>() where T : Object
         {
-            var list = new List<T>();
             foreach (var go in Engine.Objects)
             {
                 if (!go.activeInHierarchy) continue;
                 foreach (var c in go._components)
-                    if (c is T t) list.Add(t);
+                    if (c is T t) yield return t;
             }
-            return list.ToArray();
         }
     }
 
