@@ -91,11 +91,16 @@ namespace UnityEngine
         internal static void Refresh(GameObject go)
         {
             if (Building || go._queued || go._destroyed) return;
+            SyncBehaviours(go);
+            foreach (var child in go.transform._children.ToArray())
+                Refresh(child.gameObject);
+        }
+
+        static void SyncBehaviours(GameObject go)
+        {
             bool active = go.activeInHierarchy;
             foreach (var c in go._components.ToArray())
                 if (c is Behaviour b) b.Sync(active);
-            foreach (var child in go.transform._children.ToArray())
-                Refresh(child.gameObject);
         }
 
         internal static void MarkQueued(Object obj)
@@ -164,12 +169,7 @@ namespace UnityEngine
             try { build(); }
             finally { Building = false; }
             foreach (var go in Objects.GetRange(first, Objects.Count - first))
-            {
-                if (go._queued) continue;
-                bool active = go.activeInHierarchy;
-                foreach (var c in go._components.ToArray())
-                    if (c is Behaviour b) b.Sync(active);
-            }
+                if (!go._queued) SyncBehaviours(go);
         }
 
         internal static void DestroyScene()
