@@ -483,7 +483,7 @@ public class MinimapRules
         var robotMarker = (RectTransform)Level.Find<Minimap>().markerContainer.Find("RobotMarker(Clone)");
         At(0f, 0f, robotMarker);
         Assert.Equal(30f, camera.transform.position.y);
-        Assert.True(Level.Find<MinimapCamera>().GetComponent<Camera>().orthographic);
+        Assert.True(camera.GetComponent<Camera>().orthographic);
     }
 }
 
