@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 /// <summary>
@@ -39,6 +40,8 @@ public class ChargingStation : MonoBehaviour
 
     private float _chargePerSec;
     private Collider _trigger;
+    // One entry per robot collider inside the trigger.
+    private readonly List<Battery> _inside = new List<Battery>();
 
     private void Awake()
     {
@@ -54,9 +57,11 @@ public class ChargingStation : MonoBehaviour
     private void OnTriggerEnter(Collider other)
     {
         var b = other.GetComponentInParent<Battery>();
+        if (b == null) return;
+        _inside.Add(b);
         // A second collider of the same robot does not count another recharge. A different battery
         // entering takes over the station from the current one.
-        if (b == null || b == CurrentRobot) return;
+        if (b == CurrentRobot) return;
         // Подзарядку считаем, только если батарея не полная.
         if (b.Normalized < 0.99f) b.RegisterRecharge();
         CurrentRobot = b;
@@ -67,9 +72,11 @@ public class ChargingStation : MonoBehaviour
     private void OnTriggerExit(Collider other)
     {
         var b = other.GetComponentInParent<Battery>();
-        // Only the tracked battery's exit ends charging; others leaving are ignored.
-        if (b == null || b != CurrentRobot) return;
-        CurrentRobot = null;
+        // Only the tracked battery's last collider leaving ends charging; others leaving are ignored.
+        if (b == null || !_inside.Remove(b) || b != CurrentRobot || _inside.Contains(b)) return;
+        // A robot still docked gets the station back.
+        CurrentRobot = _inside.Count > 0 ? _inside[0] : null;
+        if (CurrentRobot != null) return;
         IsCharging = false;
         ApplyIdleVisual();
     }

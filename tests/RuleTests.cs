@@ -286,9 +286,15 @@ public class ChargingStationRules
     public void A_full_battery_counts_no_recharge_and_leaving_stops_charging()
     {
         var (station, battery) = Build();
+        var bumper = new GameObject("Bumper");
+        bumper.transform.SetParent(battery.transform, false);
+        bumper.AddComponent<CharacterController>().radius = 0.2f;
         Enter(battery, 0f);
         Assert.True(station.IsCharging);
         Assert.Equal(0, battery.RechargeCount);
+        bumper.transform.localPosition = new Vector3(3f, 0f, 0f);
+        Engine.Frame(Example.FrameSeconds);
+        Assert.Same(battery, station.CurrentRobot);
         Enter(battery, 3f);
         Assert.False(station.IsCharging);
         Assert.Null(station.CurrentRobot);
