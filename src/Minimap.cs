@@ -172,8 +172,8 @@ public class Minimap : MonoBehaviour
                  : (minimapCamera != null ? minimapCamera.GetComponent<Camera>() : Camera.main);
 
         // The map centre is the camera's current position, which lags the target while following.
-        Vector3 center = minimapCamera.transform.position;
-        float halfH = minimapCamera.orthoSize;
+        Vector3 center = cam.transform.position;
+        float halfH = minimapCamera != null ? minimapCamera.orthoSize : cam.orthographicSize;
         // Example: orthoSize 10 and aspect 1.5 give a view of 30 m by 20 m.
         float halfW = halfH * Mathf.Max(cam.aspect, 0.01f);
 

@@ -478,6 +478,11 @@ public class MinimapRules
         Level.Find<MinimapCamera>().orthoSize = 5f;
         Level.Run("wait 0.1");
         At(100f, -100f, robotMarker);
+
+        Level.Load();
+        Level.Find<Minimap>().minimapCamera = null;
+        Level.Run("wait 0.1");
+        At(-16.88f, 100f, (RectTransform)Level.Find<Minimap>().markerContainer.Find("StationMarker(Clone)"));
     }
 
     [Fact]
