@@ -184,9 +184,9 @@ public class MusicPlayer : MonoBehaviour
             // A duration near zero jumps t to 1, which avoids dividing by zero and finishes the
             // fade in one frame.
             float t = crossfadeDuration > 0.001f ? Mathf.Clamp01(_crossfadeTimer / crossfadeDuration) : 1f;
-            // _main fades from the target down to 0 while _secondary rises. Example: target 1,
-            // master 0.5, t 0.4 gives 0.3 and 0.2.
-            _main.volume = Mathf.Lerp(_targetVolume, 0f, t) * masterVolume;
+            // _main fades from full down to 0 while _secondary rises to the target. Example:
+            // target 1, master 0.5, t 0.4 gives 0.3 and 0.2.
+            _main.volume = Mathf.Lerp(1f, 0f, t) * masterVolume;
             _secondary.volume = Mathf.Lerp(0f, _targetVolume, t) * masterVolume;
 
             if (t >= 1f)
@@ -272,7 +272,9 @@ public class MusicPlayer : MonoBehaviour
         if (fadeOut && crossfadeDuration > 0.001f)
         {
             // This reuses the crossfade branch of Update with a zero target, so at its end the
-            // sources are swapped as after a track change.
+            // sources are swapped as after a track change. A track fading in is stopped, so it
+            // does not play on silently as _main.
+            _secondary.Stop();
             _targetVolume = 0f;
             _crossfading = true;
             _crossfadeTimer = 0f;

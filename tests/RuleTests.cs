@@ -401,6 +401,15 @@ public class MusicPlayerRules
         Assert.Equal(paused, Sources(music).Single(s => s.clip == music.CurrentClip).time);
 
         music.StopMusic();
+        Engine.Frame(0.5f);
+        Assert.Equal(0.25f, Sources(music).Single(s => s.isPlaying).volume, 3);
+        Engine.Frame(0.6f);
+        Assert.False(music.IsPlaying);
+
+        music.NextTrack();
+        music.NextTrack();
+        Engine.Frame(0.4f);
+        music.StopMusic();
         Engine.Frame(1.1f);
         Assert.False(music.IsPlaying);
     }
