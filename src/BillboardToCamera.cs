@@ -80,8 +80,8 @@ public class BillboardToCamera : MonoBehaviour
         Vector3 toCam = _camTr.position - _tr.position;
         toCam.y = 0f;
         // With the camera straight above, the horizontal direction vanishes, so the current
-        // rotation is kept.
-        if (toCam.sqrMagnitude < 0.0001f) return _tr.rotation;
+        // rotation is kept, less the offset that LateUpdate adds again.
+        if (toCam.sqrMagnitude < 0.0001f) return _tr.rotation * Quaternion.Euler(0f, -yawOffset, 0f);
         return Quaternion.LookRotation(toCam.normalized, Vector3.up);
     }
 
