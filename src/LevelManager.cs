@@ -107,6 +107,7 @@ public class LevelManager : MonoBehaviour
     private void Start()
     {
         CollectSpots();
+        _targetProgress = Progress01;
         // instant sets the displayed value straight to the current progress, with no animation.
         UpdateUI(true);
         if (winPanel != null) winPanel.SetActive(false);
