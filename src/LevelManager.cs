@@ -232,8 +232,7 @@ public class LevelManager : MonoBehaviour
             // Цвет: красный → оранжевый → жёлтый → зелёный
             Color c = Color.Lerp(new Color(1f, 0.25f, 0.2f), new Color(0.3f, 1f, 0.3f),
                                  _displayedProgress);
-            progressLabel.text = string.Format("Очищено: <color=#FFD600>{1:F0}%</color>",
-                ColorUtility.ToHtmlStringRGB(c), pct);
+            progressLabel.text = string.Format(progressFormat, pct, ColorUtility.ToHtmlStringRGB(c));
         }
 
         if (slider != null)
