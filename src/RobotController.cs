@@ -98,13 +98,18 @@ public class RobotController : MonoBehaviour
         if (battery == null) battery = GetComponent<Battery>();
     }
 
-    void Start()
+    void OnEnable()
     {
+        // Locks the cursor whenever the robot is enabled, as OnDisable frees it.
         if (lockCursor)
         {
             Cursor.lockState = CursorLockMode.Locked;
             Cursor.visible = false;
         }
+    }
+
+    void Start()
+    {
         _lastPosition = transform.position;
     }
 
