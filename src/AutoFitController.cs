@@ -34,16 +34,15 @@ public class AutoFitController : MonoBehaviour
 
         // Центр визуальной модели в локальных координатах (мир-координата центра bounds
         // не совпадает с localPosition меша — переводим).
-        Vector3 wc = b.center;
-        Vector3 center = transform.InverseTransformPoint(wc);
+        Vector3 center = transform.InverseTransformPoint(b.center);
 
         // Example: a 0.6 × 0.4 footprint with margin 0 gives radius 0.3.
-        float size = Mathf.Max(b.size.x, b.size.z) * 0.5f + margin;   // радиус из XZ
+        float radius = Mathf.Max(b.size.x, b.size.z) * 0.5f + margin;   // радиус из XZ
         // Но CharacterController требует height >= 2*radius, иначе высота будет
         // проигнорирована. Если модель широкая и низкая — высота = 2*radius.
-        float height = Mathf.Max(b.size.y + margin * 2f, size * 2f);
+        float height = Mathf.Max(b.size.y + margin * 2f, radius * 2f);
 
-        cc.radius = size;
+        cc.radius = radius;
         cc.height = height;
         // Only X and Z follow the mesh center; Y is half the height, so the capsule bottom sits at
         // this object's pivot.
@@ -58,8 +57,8 @@ public class AutoFitController : MonoBehaviour
         float innerRadius = Mathf.Min(b.size.x, b.size.z) * 0.5f;
         // The 0.01 tolerance keeps a square footprint with zero margin quiet. Any margin above
         // 0.01 always logs this.
-        if (size > innerRadius + 0.01f)
-            Debug.Log($"CC радиус ({size:F3}) больше узкой стороны модели ({innerRadius:F3}). " +
+        if (radius > innerRadius + 0.01f)
+            Debug.Log($"CC радиус ({radius:F3}) больше узкой стороны модели ({innerRadius:F3}). " +
                       "Для прямоугольной модели CC будет резать углы — см. пункт 3.");
     }
 }
