@@ -59,6 +59,6 @@ public class AutoFitController : MonoBehaviour
         // 0.01 always logs this.
         if (radius > innerRadius + 0.01f)
             Debug.Log($"CC радиус ({radius:F3}) больше узкой стороны модели ({innerRadius:F3}). " +
-                      "Для прямоугольной модели CC будет резать углы — см. пункт 3.");
+                      "Для прямоугольной модели CC будет резать углы.");
     }
 }
