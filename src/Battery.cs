@@ -107,8 +107,7 @@ public class Battery : MonoBehaviour
         float move  = stats ? stats.MoveDrain : 0f;
         if (_robot != null && _robot.IsBoosting)
         {
-            float m = stats ? stats.boostDrainMultiplier : 2.5f;
-            move *= m;
+            move *= stats ? stats.boostDrainMultiplier : 2.5f;
         }
 
         // Example: idle 0.1, move 1, motion 0.5 gives 0.55 per second. Boost scales only the move

@@ -105,10 +105,9 @@ public class ChargingStation : MonoBehaviour
         }
         else
         {
-            float max = CurrentRobot.Max;
             // Relative mode reads Max and timeToFullCharge each frame, so capacity changes apply
             // at once.
-            add = (max / Mathf.Max(timeToFullCharge, 0.5f)) * Time.deltaTime;
+            add = (CurrentRobot.Max / Mathf.Max(timeToFullCharge, 0.5f)) * Time.deltaTime;
         }
         CurrentRobot.Charge(add);
     }

@@ -60,9 +60,8 @@ public class RobotXRay : MonoBehaviour
         dir /= Mathf.Max(dist, 0.0001f);
 
         // Any hit counts as occluded. The hit info is discarded.
-        bool occluded = Physics.SphereCast(origin, checkRadius, dir, out _, dist,
+        _occluded = Physics.SphereCast(origin, checkRadius, dir, out _, dist,
             obstacleMask, QueryTriggerInteraction.Ignore);
-        _occluded = occluded;
 
         // Separate rates for appearing and vanishing. Example: fadeInTime 0.12 gives about 8.3
         // alpha per second.
