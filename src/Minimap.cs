@@ -168,8 +168,7 @@ public class Minimap : MonoBehaviour
 
     private Vector2 WorldToMap(Vector3 world)
     {
-        var cam = minimapCamera != null ? minimapCamera.GetComponent<Camera>()
-                 : (minimapCamera != null ? minimapCamera.GetComponent<Camera>() : Camera.main);
+        var cam = minimapCamera != null ? minimapCamera.GetComponent<Camera>() : Camera.main;
 
         // The map centre is the camera's current position, which lags the target while following.
         Vector3 center = cam.transform.position;
