@@ -308,7 +308,6 @@ public class MusicPlayer : MonoBehaviour
         // A single track is returned even if it equals excludeIndex.
         if (tracks.Length == 1) return 0;
 
-        int attempts = tracks.Length;
         int result = 0;
         // защита от бесконечного цикла, если все треки null
         int safety = 32;
@@ -316,7 +315,7 @@ public class MusicPlayer : MonoBehaviour
         {
             // Random.Range with int arguments excludes the upper bound, so the result is
             // 0..Length-1.
-            result = Random.Range(0, attempts);
+            result = Random.Range(0, tracks.Length);
             safety--;
             if (avoidSameTrackTwice && result == excludeIndex) continue;
             if (tracks[result] != null || safety <= 0) break;
