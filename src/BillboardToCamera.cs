@@ -91,7 +91,7 @@ public class BillboardToCamera : MonoBehaviour
     {
         // Unlike the yaw mode, forward here points away from the camera, so the two modes may need
         // different yawOffset values.
-        Vector3 toCam = _tr.position - _camTr.position;   // направление «от камеры» — объект смотрит НА камеру
-        return Quaternion.LookRotation(toCam, _camTr.up);
+        Vector3 fromCam = _tr.position - _camTr.position;   // направление «от камеры» — объект смотрит НА камеру
+        return Quaternion.LookRotation(fromCam, _camTr.up);
     }
 }
