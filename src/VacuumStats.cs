@@ -72,7 +72,7 @@ public class VacuumStats : MonoBehaviour
     /// <summary>Скорость назад в см/с.</summary>
     public float BackwardSpeedCmPerSec { get { return ForwardSpeedCmPerSec * backwardSpeedFactor; } }
 
-    /// <summary>Скорость вперёд в внутренних единицах (заряд/с) для PlayerController.</summary>
+    /// <summary>Скорость вперёд в внутренних единицах (заряд/с) для RobotController.</summary>
     public float ForwardSpeed { get { return ForwardSpeedCmPerSec / MAX_CHARGE; } }
 
     /// <summary>Скорость назад в внутренних единицах.</summary>
